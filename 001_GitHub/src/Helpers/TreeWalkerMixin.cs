@@ -84,6 +84,7 @@ namespace GitHub.Helpers {
         }
     }
 
+    [DataContract]
     public class HeuristicTreeInformation : HeuristicFileInformation {
         [DataMember]
         [SuppressMessage("Microsoft.Usage", "CA2227:CollectionPropertiesShouldBeReadOnly", Justification = "We'll fix this as we need to make changes.")]
@@ -161,16 +162,16 @@ namespace GitHub.Helpers {
             // 15-file limit.
             var stats = allFiles.Select(x => HeuristicFileInformation.GetInformationForBlob(x.Item1, x.Item2))
                 .Where(x => !x.IsBinaryFile)
-                .Do(x => {
-                    lineEndingMap[x.LineEndingType]++;
-                    lineEndingFiles[x.LineEndingType].Add(x.RelativePath);
-                })
                 .TakeWhile(a => {
                     if (fastAnalysis) {
                         return (++fileCount) <= 15;
                     }
 
                     return true;
+                })
+                .Do(x => {
+                    lineEndingMap[x.LineEndingType]++;
+                    lineEndingFiles[x.LineEndingType].Add(x.RelativePath);
                 })
                 .ToArray();
 

@@ -1,0 +1,8 @@
+namespace GitHub.Helpers {
+    public enum LineEndingType {
+        MacOS9,
+        Posix,
+        Windows,
+        Unsure
+    }
+}
