@@ -1,0 +1,5 @@
+namespace GitHub.IO {
+    public interface ICleanupService {
+        void Cleanup();
+    }
+}

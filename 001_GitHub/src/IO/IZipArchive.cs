@@ -1,0 +1,7 @@
+namespace GitHub.IO {
+    using System;
+
+    public interface IZipArchive {
+        void ExtractToDirectory(string archivePath, string destinationDirectory, Action<int> onProgress);
+    }
+}
