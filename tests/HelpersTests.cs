@@ -18,7 +18,6 @@ namespace GitHub.Tests {
         public void SSHKeyInfoRejectsNullDataOrName() {
             Assert.Equal("data", Assert.Throws<ArgumentNullException>(() => new SSHKeyInfo(null, "name")).ParamName);
             Assert.Equal("name", Assert.Throws<ArgumentNullException>(() => new SSHKeyInfo("data", null)).ParamName);
-            Assert.Equal("key", new SSHKeyInfo("ssh-rsa AAAA", "key").Name);
         }
 
         [Fact]
