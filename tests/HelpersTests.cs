@@ -57,8 +57,9 @@ namespace GitHub.Tests {
         public void ClassifiesBinaryByNulExtensionOrUnguessableEncoding() {
             Assert.True(Classify("nul.txt", new byte[] { 0x61, 0x00, 0x62 }).IsBinaryFile);
             Assert.True(Classify("image.PNG", Encoding.UTF8.GetBytes("looks like text\n")).IsBinaryFile);
-            Assert.True(Classify("blob.txt", new byte[] { 0x80, 0x00, 0x81 }).IsBinaryFile);
-            Assert.Null(Classify("blob.txt", new byte[] { 0x80, 0x00, 0x81 }).TextEncoding);
+            var unguessable = Classify("blob.txt", new byte[] { 0x80, 0x00, 0x81 });
+            Assert.True(unguessable.IsBinaryFile);
+            Assert.Null(unguessable.TextEncoding);
         }
     }
 }
