@@ -132,10 +132,17 @@ namespace GitHub.Helpers {
         }
 
         /// <summary>
-        /// Every blob's content stream is opened lazily as the files are enumerated.
+        /// Every blob's content stream is opened lazily as the files are enumerated, and disposed
+        /// once the analysis is done.
         /// </summary>
         public static HeuristicTreeInformation AnalyzeRepository(this Tree tree, bool fastAnalysis) {
-            var result = AnalyzeRepository(tree.WalkAllFiles().Select(x => Tuple.Create(x.Item1, x.Item2.GetContentStream())), fastAnalysis);
+            var streams = new List<Stream>();
+            var result = AnalyzeRepository(tree.WalkAllFiles().Select(x => {
+                var stream = x.Item2.GetContentStream();
+                streams.Add(stream);
+                return Tuple.Create(x.Item1, stream);
+            }), fastAnalysis);
+            streams.ForEach(x => x.Dispose());
             return result;
         }
 
