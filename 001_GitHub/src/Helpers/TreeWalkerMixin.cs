@@ -206,7 +206,7 @@ namespace GitHub.Helpers {
 
                 // Example: 8 Posix and 10 Windows gives 0.8, over 0.7, so Posix is chosen even
                 // though Windows leads.
-                var percentageMisMatch = (double)secondPlace.Value / (double)firstPlace.Value;
+                var percentageMisMatch = (double)secondPlace.Value / firstPlace.Value;
                 if (percentageMisMatch > 0.7) {
                     bestGuess = LineEndingType.Posix;
                 }
